@@ -63,6 +63,11 @@ public class Communicator : MonoBehaviour
 
     }
 
+    private void OnDestroy()
+    {
+        client.Close();
+    }
+
     private void Update()
     {
         // Action strings must match exactly what the receive thread sets, including "Roate".
@@ -130,13 +135,28 @@ public class Communicator : MonoBehaviour
             bytes[6] = 0x00;
             client.SendTo(bytes, point);
             Debug.Log("SetupReady sent");
-        // ReceiveFrom blocks, so this loop runs until the process ends; nothing stops the thread.
+        // ReceiveFrom blocks; the loop ends when OnDestroy closes the socket.
         while (true)
         {
 
             byte[] arr = new byte[1024];
             EndPoint ep = new IPEndPoint(IPAddress.Any, 0);
-            client.ReceiveFrom(arr, ref ep);
+            try
+            {
+                client.ReceiveFrom(arr, ref ep);
+            }
+            catch (SocketException e) when (e.SocketErrorCode == SocketError.ConnectionReset)
+            {
+                continue;
+            }
+            catch (SocketException e) when (e.SocketErrorCode == SocketError.Interrupted)
+            {
+                return;
+            }
+            catch (System.ObjectDisposedException)
+            {
+                return;
+            }
             if (arr[0] == 0x43)
             {
                 // Bytes 1 and 2 form a little-endian 16-bit command id, e.g. arr[1]=0x02,

@@ -5,8 +5,7 @@ using System.Reflection;
 using System.Threading;
 using Xunit;
 
-// Drives one Communicator as the engine does; a socket on 8888 plays the controller. The ports are
-// fixed and the receive thread never ends, so the script is started once for the whole run.
+// Drives one Communicator as the engine does; a socket on 8888 plays the controller.
 public class CommunicatorTests
 {
     private static readonly (double, double) Up = (0.01, 0), Down = (-0.01, 0), Turn = (0, 1);
@@ -65,6 +64,9 @@ public class CommunicatorTests
         byte[] expected = new byte[100];
         expected[0] = 0x53;
         Assert.Equal(expected, ready);
+        Call("OnDestroy");
+        Call("Start");
+        Assert.Equal(expected, Receive());
     }
 
     [Fact]
