@@ -55,12 +55,7 @@ public class Communicator : MonoBehaviour
         client.Bind(new IPEndPoint(IPAddress.Parse(ipAddress), 8889));
         point = new IPEndPoint(IPAddress.Parse(ipAddress), 8888);
 
-        ThreadStart ts = new ThreadStart(CommunicatorThread);
-
-        Thread myThread = new Thread(ts);
-
-        myThread.Start();
-
+        new Thread(CommunicatorThread).Start();
     }
 
     private void OnDestroy()
